@@ -53,7 +53,8 @@ namespace Net.NorroLor.Audio
 
         [SerializeField] private int MaxSE = 10;
 
-        private Coroutine seFadeCoroutine;
+        // SE用AudioSourceごとのフェード
+        private Dictionary<AudioSource, Coroutine> seFadeCoroutines = new Dictionary<AudioSource, Coroutine>();
         private Coroutine bgmFadeCoroutine;
         private Coroutine bgsFadeCoroutine;
 
@@ -100,7 +101,7 @@ namespace Net.NorroLor.Audio
         IEnumerator FadeVolume(AudioSource source, float targetVolume, float duration, Action onComplete = null)
         {
             // Steps every 0.1 seconds, e.g. 1.5 s gives 15 steps of 0.1 s; a duration under 0.1 s
-            // gives zero steps and the completion callback runs immediately.
+            // gives zero steps, and the volume is set to the target at once.
             int loopCount = (int)(duration / 0.1f); //0.1秒毎に処理を行う
             float waitTime = duration / loopCount; //ループ毎に行う処理待ち時間秒
             // The per-step change is computed from the volume at the start, so an earlier fade
@@ -115,6 +116,7 @@ namespace Net.NorroLor.Audio
                 loopCount--;
             }
 
+            source.volume = targetVolume;
             if (onComplete != null) onComplete();
         }
 
@@ -185,9 +187,8 @@ namespace Net.NorroLor.Audio
                 return;
             }
 
-            // Only one SE fade is tracked, so starting any SE cancels a fade still running on
-            // another source.
-            if (seFadeCoroutine != null) StopCoroutine(seFadeCoroutine);
+            // Cancels only a fade still running on the source that it takes.
+            if (seFadeCoroutines.TryGetValue(seSource, out var seFadeCoroutine)) StopCoroutine(seFadeCoroutine);
 
             seSource.clip = clip;
             seSource.pitch = pitch;
@@ -198,7 +199,7 @@ namespace Net.NorroLor.Audio
             {
                 seSource.volume = 0f;
                 seSource.Play();
-                seFadeCoroutine = StartCoroutine(FadeVolume(seSource, volume, fadeDuration));
+                seFadeCoroutines[seSource] = StartCoroutine(FadeVolume(seSource, volume, fadeDuration));
             }
             else
                 seSource.Play();
@@ -222,18 +223,17 @@ namespace Net.NorroLor.Audio
         /// <param name="fadeDuration"></param>
         public void StopSE(AudioClip clip, float fadeDuration = 0f)
         {
-            // Only a source currently playing the clip is stopped; the log message is shared with
-            // the full-pool case.
+            // Only a source currently playing the clip is stopped.
             AudioSource source = seSources.FirstOrDefault(s => s.isPlaying && s.clip == clip);
             if (source == null)
             {
-                Debug.Log("SE AudioSource is full");
+                Debug.Log("SE " + clip.name + " is not playing");
                 return;
             }
 
             if (fadeDuration > 0f)
             {
-                seFadeCoroutine = StartCoroutine(FadeVolume(source, 0f, fadeDuration, () => source.Stop()));
+                seFadeCoroutines[source] = StartCoroutine(FadeVolume(source, 0f, fadeDuration, () => source.Stop()));
             }
             else source.Stop();
         }

@@ -1,3 +1,5 @@
+using System;
+using UniRx;
 using UnityEngine;
 
 namespace Net.NorroLor.Tsugunohi
@@ -12,17 +14,26 @@ namespace Net.NorroLor.Tsugunohi
         /// </summary>
         private void Start()
         {
+            var player = PlayerController.GetInstance();
+            PlayerController playerController = player.GetComponent<PlayerController>();
             if (startWalkIndex != 0)
             {
-                var player = PlayerController.GetInstance();
-                PlayerController playerController = player.GetComponent<PlayerController>();
                 playerController.walkIndex = startWalkIndex;
                 player.transform.position = new Vector3(-startWalkIndex, 0, 0);
             }
 
-            // Runs the child named WalkEndEvent plus the start index, such as WalkEndEvent0, if
-            // that child exists.
-            Transform start = transform.Find("WalkEndEvent" + startWalkIndex.ToString());
+            // 歩き終えるたびに、その歩数のイベントを実行する
+            player.GetComponent<WalkableCharacter>().onWalkEndAsObservable
+                .Subscribe(_ => ExecuteWalkEndEvent(playerController.walkIndex)).AddTo(this);
+
+            ExecuteWalkEndEvent(startWalkIndex);
+        }
+
+        private void ExecuteWalkEndEvent(int walkIndex)
+        {
+            // Runs the child named WalkEndEvent plus the step, such as WalkEndEvent0, if that
+            // child exists.
+            Transform start = transform.Find("WalkEndEvent" + walkIndex.ToString());
             if (start == null) return;
             StartCoroutine(start.GetComponent<EventController>().ExecuteCommands());
         }

@@ -11,7 +11,7 @@ namespace Net.NorroLor.Tsugunohi
         [SerializeField] private Text _text;
 
         /// <summary>
-        /// isShowing is never set true here, so SetText never fades out existing text first.
+        /// True while a text is shown, so SetText fades it out first.
         /// </summary>
         private bool isShowing = false;
 
@@ -30,6 +30,7 @@ namespace Net.NorroLor.Tsugunohi
             }
 
             _text.text = text;
+            isShowing = true;
             // The coroutine waits out the fade so callers can yield on it and continue after the
             // text is visible.
             _text.DOFade(1, fadeDuration);
@@ -38,6 +39,7 @@ namespace Net.NorroLor.Tsugunohi
 
         public IEnumerator FadeOutText(float fadeDuration)
         {
+            isShowing = false;
             _text.DOFade(0, fadeDuration);
             yield return new WaitForSeconds(fadeDuration);
         }
