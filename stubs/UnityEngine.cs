@@ -386,12 +386,9 @@ namespace UnityEngine.Audio
 
 namespace UnityEngine.Serialization
 {
-    [AttributeUsage(AttributeTargets.Field)]
+    // The scripts import this namespace and use none of its members.
     public class FormerlySerializedAsAttribute : Attribute
     {
-        public FormerlySerializedAsAttribute(string oldName)
-        {
-        }
     }
 }
 
