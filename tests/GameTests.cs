@@ -158,7 +158,8 @@ public class GameTests
         var audio = AudioManager.Instance;
         var bgm = Program.Clip("bgm", 60f);
         audio.Play(bgm, AudioManager.AUDIO_TYPE.BGM, 1f, 0.5f);
-        audio.Play(Program.Clip("rain", 60f), AudioManager.AUDIO_TYPE.BGS);
+        var rain = Program.Clip("rain", 60f);
+        audio.Play(rain, AudioManager.AUDIO_TYPE.BGS);
         Engine.Run(1f);
         audio.PlayBGM(bgm);
         audio.ChangeBGMPitch(1.5f);
@@ -169,6 +170,15 @@ public class GameTests
         Assert.True(Sources[0].isPlaying && Sources[0].volume < 0.5f);
         Engine.Run(0.7f);
         Assert.False(Sources[0].isPlaying || Sources[1].isPlaying);
+        audio.PlayBGM(bgm);
+        audio.PlayBGS(rain);
+        audio.StopBGM(1f);
+        audio.StopBGS(1f);
+        Engine.Run(0.5f);
+        audio.PlayBGM(bgm);
+        audio.PlayBGS(rain);
+        Engine.Run(1f);
+        Assert.Equal((true, 1f, true, 1f), (Sources[0].isPlaying, Sources[0].volume, Sources[1].isPlaying, Sources[1].volume));
     }
 
     [Fact]

@@ -255,8 +255,8 @@ namespace Net.NorroLor.Audio
         /// <param name="bgm">AudioClipを入力</param>
         public void PlayBGM(AudioClip bgm, float pitch = 1f, float volume = 1f)
         {
-            //present clip is same
-            if (bgm == bgmSource.clip && bgmSource.isPlaying)
+            //present clip is same and not fading out
+            if (bgm == bgmSource.clip && bgmSource.isPlaying && bgmFadeCoroutine == null)
             {
                 //not play
                 return;
@@ -264,6 +264,7 @@ namespace Net.NorroLor.Audio
 
             // Cancels a running fade-out so it cannot lower or stop the new track.
             if (bgmFadeCoroutine != null) StopCoroutine(bgmFadeCoroutine);
+            bgmFadeCoroutine = null;
 
             bgmSource.Stop();
             bgmSource.clip = bgm;
@@ -292,14 +293,15 @@ namespace Net.NorroLor.Audio
         /// <param name="bgs">AudioClipを入力</param>
         public void PlayBGS(AudioClip bgs, float pitch = 1f, float volume = 1f)
         {
-            //present clip is same
-            if (bgs == bgsSource.clip && bgsSource.isPlaying)
+            //present clip is same and not fading out
+            if (bgs == bgsSource.clip && bgsSource.isPlaying && bgsFadeCoroutine == null)
             {
                 //not play
                 return;
             }
 
             if (bgsFadeCoroutine != null) StopCoroutine(bgsFadeCoroutine);
+            bgsFadeCoroutine = null;
 
             bgsSource.Stop();
             bgsSource.clip = bgs;
