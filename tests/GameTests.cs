@@ -239,9 +239,9 @@ public class GameTests
         Build(1);
         var audio = AudioManager.Instance;
         audio.ChangeBgmVolume(-2f);
-        Assert.Equal(new[] { 0f, -2f, 0f }, audio.GetMixierVolumes());
-        audio.SetMixierVolumes(new[] { -1f, -2f, -3f });
-        Assert.Equal(new[] { -1f, -2f, -3f }, audio.GetMixierVolumes());
+        Assert.Equal(new[] { 0f, -2f, 0f }, audio.GetMixerVolumes());
+        audio.SetMixerVolumes(new[] { -1f, -2f, -3f });
+        Assert.Equal(new[] { -1f, -2f, -3f }, audio.GetMixerVolumes());
         Assert.True(Program.Add<AudioManager>(new GameObject("AudioManager2")) == null);
         Assert.Same(audio, AudioManager.Instance);
     }

@@ -86,7 +86,7 @@ namespace Net.NorroLor.Audio
             // effects are dropped.
             for (int i = 0; i < MaxSE; ++i)
             {
-                CreateSESrouce();
+                CreateSESource();
             }
         }
 
@@ -146,7 +146,7 @@ namespace Net.NorroLor.Audio
         /// <summary>
         /// SE用AudioSourceの作成 内部的に実行
         /// </summary>
-        private void CreateSESrouce()
+        private void CreateSESource()
         {
             var se = gameObject.AddComponent<AudioSource>();
             se.outputAudioMixerGroup = mixer.FindMatchingGroups("SE")[0];
@@ -344,9 +344,9 @@ namespace Net.NorroLor.Audio
         /// 2 : SE
         /// </summary>
         /// <returns></returns>
-        public float[] GetMixierVolumes()
+        public float[] GetMixerVolumes()
         {
-            // The order is master, BGM, SE, and SetMixierVolumes expects the same order in an
+            // The order is master, BGM, SE, and SetMixerVolumes expects the same order in an
             // array of at least three.
             float[] volumes = new float[3];
             mixer.GetFloat("MasterVolume", out volumes[0]);
@@ -363,7 +363,7 @@ namespace Net.NorroLor.Audio
         /// 2 : SE
         /// </summary>
         /// <param name="volumeDatas"></param>
-        public void SetMixierVolumes(float[] volumeDatas)
+        public void SetMixerVolumes(float[] volumeDatas)
         {
             ChangeMasterVolume(volumeDatas[0]);
             ChangeBgmVolume(volumeDatas[1]);
