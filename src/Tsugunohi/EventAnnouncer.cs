@@ -13,7 +13,7 @@ namespace Net.NorroLor.Tsugunohi
         public Subject<EventController> onEventStartSubject = new Subject<EventController>();
         public Subject<EventController> onEventEndSubject = new Subject<EventController>();
 
-        public static GameObject GetInsntace()
+        public static GameObject GetInstance()
         {
             return FindObjectOfType<EventAnnouncer>().gameObject;
         }

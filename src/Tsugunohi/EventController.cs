@@ -44,7 +44,7 @@ namespace Net.NorroLor.Tsugunohi
 
         public IEnumerator ExecuteCommands()
         {
-            var eventAnnouncer = EventAnnouncer.GetInsntace().GetComponent<EventAnnouncer>();
+            var eventAnnouncer = EventAnnouncer.GetInstance().GetComponent<EventAnnouncer>();
             eventAnnouncer.onEventStartSubject.OnNext(this);
 
             foreach (var command in commands)

@@ -41,7 +41,7 @@ namespace Net.NorroLor.Tsugunohi
             //イベントが登録されるまで待機
             EventAnnouncer.onLoadEventAnnouncerSubject.First().Subscribe(a =>
                 {
-                    _eventAnnouncer = EventAnnouncer.GetInsntace().GetComponent<EventAnnouncer>();
+                    _eventAnnouncer = EventAnnouncer.GetInstance().GetComponent<EventAnnouncer>();
 
                     // Waiting is a single flag, not a counter, so two overlapping stopping events
                     // are cleared by the first end event; the error logs flag that overlap.
