@@ -44,16 +44,16 @@ namespace Net.NorroLor.Tsugunohi
             // that triggers loading the first scene.
             nowSceneIndex = sceneNames.FindIndex(s => s == SceneManager.GetActiveScene().name);
 
-            // activeSceneがDebugScene以外で、かつ_startSceneIndexが-1の場合、
+            // activeSceneがDebugScene以外で、かつnowSceneIndexが-1の場合、
             // メインゲームシーンをロードする
 
             var path = SceneManager.GetActiveScene().path;
-            bool isDebugating = path.Contains("DebugScenes");
+            bool isDebugging = path.Contains("DebugScenes");
 
             // Loads the first listed scene additively when started from an unlisted scene outside
             // the DebugScenes folder; a debug scene keeps index -1, so LoadNextScene then loads
             // index 0.
-            if (nowSceneIndex == -1 && !isDebugating)
+            if (nowSceneIndex == -1 && !isDebugging)
             {
                 nowSceneIndex = 0;
                 var async = SceneManager.LoadSceneAsync(sceneNames[nowSceneIndex], LoadSceneMode.Additive);
