@@ -18,7 +18,7 @@ namespace Net.NorroLor.Tsugunohi
         /// Set true at animation start and false only when the X tween completes, which is the
         /// walk's real end.
         /// </summary>
-        public bool _isWalking { get; private set; } = false;
+        public bool isWalking { get; private set; } = false;
 
         private Subject<Unit> _onWalkStartSubject = new Subject<Unit>();
         public IObservable<Unit> onWalkStartAsObservable => _onWalkStartSubject;
@@ -40,7 +40,7 @@ namespace Net.NorroLor.Tsugunohi
 
         public void WalkAnimation(float moveAmountX, float moveAmountY)
         {
-            _isWalking = true;
+            isWalking = true;
 
             AudioManager.Instance.PlaySE(_footStepSound);
 
@@ -51,7 +51,7 @@ namespace Net.NorroLor.Tsugunohi
 
             // X軸の移動は1周する
             this.transform.DOMoveX(transform.position.x + moveAmountX, moveDuration).SetEase(Ease.Linear)
-                .OnComplete(() => { _isWalking = false; });
+                .OnComplete(() => { isWalking = false; });
         }
 
         public void WalkAnimation() => WalkAnimation(moveUnitX, moveUnitY);
@@ -66,7 +66,7 @@ namespace Net.NorroLor.Tsugunohi
 
             // The end event fires only after the X tween finishes, so subscribers see exactly one
             // start and one end per step.
-            yield return new WaitWhile(() => _isWalking);
+            yield return new WaitWhile(() => isWalking);
             _onWalkEndSubject.OnNext(Unit.Default);
         }
     }
