@@ -33,9 +33,9 @@ namespace Net.NorroLor.Tsugunohi
         {
             // Runs the child named WalkEndEvent plus the step, such as WalkEndEvent0, if that
             // child exists.
-            Transform start = transform.Find("WalkEndEvent" + walkIndex.ToString());
-            if (start == null) return;
-            StartCoroutine(start.GetComponent<EventController>().ExecuteCommands());
+            Transform walkEndEvent = transform.Find("WalkEndEvent" + walkIndex.ToString());
+            if (walkEndEvent == null) return;
+            StartCoroutine(walkEndEvent.GetComponent<EventController>().ExecuteCommands());
         }
     }
 }
